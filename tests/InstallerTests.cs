@@ -24,7 +24,10 @@ namespace CytaVan.Tests
         public InstallerTests()
         {
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/checker.sh"), folder + "/checker.sh");
-            Hklm.CreateSubKey(EditorKey).SetValue("InstallFolder", folder + "/");
+            using (var key = Hklm.CreateSubKey(EditorKey))
+            {
+                key.SetValue("InstallFolder", folder + "/");
+            }
         }
 
         private static Installer NewInstaller(string checkerName)

@@ -76,13 +76,15 @@ namespace CytaVan
                             psi.UseShellExecute = false;
                             // Strips trailing backslashes, e.g. "C:\Editor\" becomes "C:\Editor".
                             psi.WorkingDirectory = installFolder.TrimEnd('\\');
-                            var proc = Process.Start(psi);
-                            proc.WaitForExit();
-
-                            // Any non-zero exit code counts as failure.
-                            if (proc.ExitCode != 0)
+                            using (var proc = Process.Start(psi))
                             {
-                                throw new Exception();
+                                proc.WaitForExit();
+
+                                // Any non-zero exit code counts as failure.
+                                if (proc.ExitCode != 0)
+                                {
+                                    throw new Exception();
+                                }
                             }
                         }
                     }
